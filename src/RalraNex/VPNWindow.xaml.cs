@@ -9,6 +9,7 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using Bugsnag;
+using FastVPN;
 using Microsoft.Win32;
 using RalraNex.Services.Persistence;
 using RalraNex.UI;
