@@ -28,7 +28,7 @@ namespace RalraNex
 
         private void BtnCross_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            
+            _expandedwindow.ShowCompactPanel();
         }
     }
 }

@@ -123,8 +123,8 @@ namespace RalraNex
 				{
 					sb = (Storyboard)targe.FindResource("spin");
 					sb.Begin();
-					// The speed ratio is set after Begin; any failure to find or start the
-					// storyboard is ignored, so sb may stay null for the later Stop calls.
+					// The speed ratio is set after Begin; a failure to start the storyboard is
+					// ignored.
 					sb.SetSpeedRatio(75);
 				}
 				catch

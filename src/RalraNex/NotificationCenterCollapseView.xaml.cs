@@ -20,8 +20,9 @@ namespace RalraNex
 			InitializeComponent();
 
 			_vpnWindow = main;
-			// The list field is never assigned here, so the list has no items and the empty state
-			// is shown.
+			// Fetching the notifications also saves LastNotificationId, NewNotificationsCount and
+			// NotificationsFetched, which VPNWindow reads.
+			_notificationList = new ObservableCollection<Notification>(Utils.Api.GetNotifications());
 			notificationslist.ItemsSource = _notificationList;
 			if (notificationslist.Items.Count <= 0)
 			{

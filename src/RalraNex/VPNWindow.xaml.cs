@@ -95,6 +95,7 @@ namespace RalraNex
 
         public void ShowBeforeConnect()
         {
+            _beforeConnectWindowWrapper.ShowDialog();
         }
 
         public void ShowDialogBeforeConnect()
@@ -286,15 +287,15 @@ namespace RalraNex
             switch (link)
             {
                 case 1:
-                    Process.Start(Utils.AppSettingsHelper.GetValue("Tos"));
+                    Process.Start(new ProcessStartInfo(Utils.AppSettingsHelper.GetValue("Tos")) { UseShellExecute = true });
                     break;
 
                 case 2:
-                    Process.Start(Utils.AppSettingsHelper.GetValue("PrivacyPolicy"));
+                    Process.Start(new ProcessStartInfo(Utils.AppSettingsHelper.GetValue("PrivacyPolicy")) { UseShellExecute = true });
                     break;
 
                 case 3:
-                    Process.Start(Utils.AppSettingsHelper.GetValue("CustomerSupport"));
+                    Process.Start(new ProcessStartInfo(Utils.AppSettingsHelper.GetValue("CustomerSupport")) { UseShellExecute = true });
                     break;
             }
 
@@ -452,6 +453,12 @@ namespace RalraNex
         private async void MenuItem_Quit(object sender, RoutedEventArgs e)
         {
             Utils.MixpanelNotification.SendNotification("Main Panel - Settings Quit");
+            if (SdkObject.WlvpnSdkManager.IsConnected)
+            {
+                await SdkObject.DisconnectVPN();
+            }
+            UpdateVersionCheckOnQuit();
+            Application.Current.Shutdown();
         }
 
         public async void MenuItem_Signout(object sender, RoutedEventArgs e)
@@ -597,6 +604,11 @@ namespace RalraNex
                         {
                             Console.WriteLine("It Will check for updates");
                             Utils.Api.SaveLastVersionCheck();
+                            // A newer version shows updateImage, and with it Settings' "Update now".
+                            if (Version.TryParse(Utils.Api.GetLatestVersionNumber(), out Version latest) && latest > Version.Parse(ClientApi.Version))
+                            {
+                                updateImage.Visibility = Visibility.Visible;
+                            }
                         }
                     }
 
