@@ -95,7 +95,7 @@ namespace RalraNex
 
         public void ShowBeforeConnect()
         {
-            _beforeConnectWindowWrapper.ShowDialog();
+            ShowDialogBeforeConnect();
         }
 
         public void ShowDialogBeforeConnect()

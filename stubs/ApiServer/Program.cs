@@ -24,7 +24,6 @@ app.Run();
 
 IResult Keep(string file, JsonObject body)
 {
-	body["received"] = DateTime.UtcNow.ToString("O");
 	lock (gate) File.AppendAllText(Path.Combine(data, file), body.ToJsonString() + Environment.NewLine);
 	return Results.Ok();
 }

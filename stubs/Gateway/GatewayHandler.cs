@@ -35,31 +35,29 @@ public sealed class GatewayHandler : HttpMessageHandler
 		var path = request.RequestUri!.AbsolutePath.TrimStart('/');
 		var bearer = request.Headers.Authorization?.Parameter;
 		var body = request.Content is null ? null : JsonNode.Parse(await request.Content.ReadAsStringAsync(cancellationToken))?.AsObject();
-		lock (leases) {
-			Requests.Add((request.Method, path, bearer));
-			if (request.Method == HttpMethod.Post && path == "billing/devices") {
-				var token = Random(24);
-				var device = "dev_" + Random(8);
-				devices[token] = device;
-				return Reply(HttpStatusCode.Created, new JsonObject { ["device_token"] = token, ["device_id"] = device });
-			}
-			if (bearer is null || !devices.TryGetValue(bearer, out var owner)) return Reply(HttpStatusCode.Unauthorized, new JsonObject { ["error"] = "UNAUTHORIZED" });
-			if (request.Method == HttpMethod.Post && path == "v1/connections") {
-				if (body?["device_id"]?.GetValue<string>() != owner) return Reply(HttpStatusCode.Forbidden, new JsonObject { ["error"] = "DEVICE_MISMATCH" });
-				var region = body["region_code"]!.GetValue<string>();
-				var excluded = body["exclude_node_ids"]!.AsArray().Select(x => x!.GetValue<string>()).ToHashSet();
-				var node = nodes.FirstOrDefault(n => (region == "auto" || n.Region == region) && !excluded.Contains(n.Id) && !leases.ContainsValue(n));
-				if (node is null) return Reply(HttpStatusCode.ServiceUnavailable, new JsonObject { ["error"] = "NO_NODE_AVAILABLE" });
-				var id = "conn_" + Random(8);
-				leases[id] = node;
-				return Reply(HttpStatusCode.Created, new JsonObject {
-					["connection_id"] = id, ["node_id"] = node.Id, ["region"] = new JsonObject { ["code"] = node.Region }, ["outbound"] = node.Outbound.DeepClone()
-				});
-			}
-			if (request.Method == HttpMethod.Delete && path.StartsWith("v1/connections/"))
-				return leases.Remove(path["v1/connections/".Length..]) ? Reply(HttpStatusCode.OK, []) : Reply(HttpStatusCode.NotFound, new JsonObject { ["error"] = "NOT_FOUND" });
-			return Reply(HttpStatusCode.NotFound, new JsonObject { ["error"] = "NOT_FOUND" });
+		Requests.Add((request.Method, path, bearer));
+		if (request.Method == HttpMethod.Post && path == "billing/devices") {
+			var token = Random(24);
+			var device = "dev_" + Random(8);
+			devices[token] = device;
+			return Reply(HttpStatusCode.Created, new JsonObject { ["device_token"] = token, ["device_id"] = device });
 		}
+		if (bearer is null || !devices.TryGetValue(bearer, out var owner)) return Reply(HttpStatusCode.Unauthorized, new JsonObject { ["error"] = "UNAUTHORIZED" });
+		if (request.Method == HttpMethod.Post && path == "v1/connections") {
+			if (body?["device_id"]?.GetValue<string>() != owner) return Reply(HttpStatusCode.Forbidden, new JsonObject { ["error"] = "DEVICE_MISMATCH" });
+			var region = body["region_code"]!.GetValue<string>();
+			var excluded = body["exclude_node_ids"]!.AsArray().Select(x => x!.GetValue<string>()).ToHashSet();
+			var node = nodes.FirstOrDefault(n => (region == "auto" || n.Region == region) && !excluded.Contains(n.Id) && !leases.ContainsValue(n));
+			if (node is null) return Reply(HttpStatusCode.ServiceUnavailable, new JsonObject { ["error"] = "NO_NODE_AVAILABLE" });
+			var id = "conn_" + Random(8);
+			leases[id] = node;
+			return Reply(HttpStatusCode.Created, new JsonObject {
+				["connection_id"] = id, ["node_id"] = node.Id, ["region"] = new JsonObject { ["code"] = node.Region }, ["outbound"] = node.Outbound.DeepClone()
+			});
+		}
+		if (request.Method == HttpMethod.Delete && path.StartsWith("v1/connections/"))
+			return leases.Remove(path["v1/connections/".Length..]) ? Reply(HttpStatusCode.OK, []) : Reply(HttpStatusCode.NotFound, new JsonObject { ["error"] = "NOT_FOUND" });
+		return Reply(HttpStatusCode.NotFound, new JsonObject { ["error"] = "NOT_FOUND" });
 	}
 
 	static string Random(int bytes) => Convert.ToHexStringLower(RandomNumberGenerator.GetBytes(bytes));

@@ -37,7 +37,6 @@ public sealed class SdkManager
 	public string Protocol { get; set; } = "IKEv2";
 	public string? OpenVpnType { get; set; }
 	public bool Scramble { get; set; }
-	public ILocation? ConnectedLocation { get; private set; }
 	public event EventHandler<ConnectionStatus>? StatusChanged;
 
 	public async Task RefreshLocationsAsync()
@@ -64,14 +63,12 @@ public sealed class SdkManager
 			SetStatus(ConnectionStatus.Error);
 			return;
 		}
-		ConnectedLocation = location;
 		SetStatus(ConnectionStatus.Connected);
 	}
 
 	public async Task DisconnectAsync()
 	{
 		await Task.Yield();
-		ConnectedLocation = null;
 		SetStatus(ConnectionStatus.Disconnected);
 	}
 
